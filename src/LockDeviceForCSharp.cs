@@ -1031,7 +1031,7 @@ namespace LockDeviceForCSharp
         /// ProcessGetFacePicCallback. The condition buffer is freed after the start call on both
         /// paths.
         /// </summary>
-        private void GaptureFacePic()
+        public void GaptureFacePic()
         {
             if (-1 != m_lGetFacePicHandle)
             {

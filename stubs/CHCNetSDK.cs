@@ -6,6 +6,7 @@
 // file's own value.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -23,6 +24,10 @@ namespace RalribexTest
         public static string DeviceUser = "admin";
         public static string DevicePassword = "terminal8000";
         public static byte DevicePasswordLevel = 2;
+        /// <summary>
+        /// The path of the picture file that the terminal's camera sees.
+        /// </summary>
+        public static string CameraPicture = null;
 
         public const int SERIALNO_LEN = 48;
         public const int ACS_CARD_NO_LEN = 32;
@@ -219,6 +224,7 @@ namespace RalribexTest
         private static readonly HashSet<Int32> m_Logins = new HashSet<Int32>();
         private static readonly Dictionary<Int32, RemoteConfigSession> m_Sessions = new Dictionary<Int32, RemoteConfigSession>();
         private static readonly Dictionary<string, NET_DVR_CARD_CFG_V50> m_Cards = new Dictionary<string, NET_DVR_CARD_CFG_V50>();
+        private static readonly Dictionary<string, byte[]> m_Faces = new Dictionary<string, byte[]>();
 
         public static bool NET_DVR_Init()
         {
@@ -276,6 +282,41 @@ namespace RalribexTest
                 }
                 Int32 lHandle = m_iNextHandle++;
                 m_Sessions[lHandle] = new RemoteConfigSession { dwCommand = dwCommand, fCallback = cbStateCallback, pUserData = pUserData };
+                if (dwCommand == NET_DVR_GET_FACE_PARAM_CFG)
+                {
+                    NET_DVR_FACE_PARAM_COND struCond = (NET_DVR_FACE_PARAM_COND)Marshal.PtrToStructure(lpInBuffer, typeof(NET_DVR_FACE_PARAM_COND));
+                    byte[] byFace;
+                    if (m_Faces.TryGetValue(CardNo(struCond.byCardNo), out byFace))
+                    {
+                        NET_DVR_FACE_PARAM_CFG struFaceCfg = new NET_DVR_FACE_PARAM_CFG();
+                        struFaceCfg.byCardNo = struCond.byCardNo;
+                        struFaceCfg.byEnableCardReader = new byte[MAX_CARD_READER_NUM_512];
+                        struFaceCfg.byEnableCardReader[0] = 1;
+                        struFaceCfg.byFaceID = struCond.byFaceID;
+                        struFaceCfg.dwFaceLen = (uint)byFace.Length;
+                        struFaceCfg.pFaceBuffer = ToBuffer(byFace);
+                        Answer(lHandle, struFaceCfg, struFaceCfg.pFaceBuffer, NET_SDK_CALLBACK_STATUS_SUCCESS);
+                    }
+                    else
+                    {
+                        Answer(lHandle, null, IntPtr.Zero, NET_SDK_CALLBACK_STATUS_FAILED);
+                    }
+                }
+                else if (dwCommand == NET_DVR_CAPTURE_FACE_INFO)
+                {
+                    if (File.Exists(CameraPicture))
+                    {
+                        byte[] byPicture = File.ReadAllBytes(CameraPicture);
+                        NET_DVR_CAPTURE_FACE_CFG struCaptureCfg = new NET_DVR_CAPTURE_FACE_CFG();
+                        struCaptureCfg.dwFacePicSize = (uint)byPicture.Length;
+                        struCaptureCfg.pFacePicBuffer = ToBuffer(byPicture);
+                        Answer(lHandle, struCaptureCfg, struCaptureCfg.pFacePicBuffer, NET_SDK_CALLBACK_STATUS_SUCCESS);
+                    }
+                    else
+                    {
+                        Answer(lHandle, null, IntPtr.Zero, NET_SDK_CALLBACK_STATUS_FAILED);
+                    }
+                }
                 return lHandle;
             }
         }
@@ -290,7 +331,8 @@ namespace RalribexTest
 
         /// <summary>
         /// Applies what is sent at once and answers later: a card set session stores a card
-        /// (byCardValid 1) or removes it (byCardValid 0); a card get session looks a card up.
+        /// (byCardValid 1) or removes it and its face (byCardValid 0); a card get session looks a
+        /// card up; a face set session keeps the picture as the face of a card the terminal holds.
         /// </summary>
         public static bool NET_DVR_SendRemoteConfig(Int32 lHandle, uint dwDataType, IntPtr pSendBuf, uint dwBufSize)
         {
@@ -309,6 +351,7 @@ namespace RalribexTest
                     if (bApplied && struCardCfg.byCardValid == 0)
                     {
                         bApplied = m_Cards.Remove(strCardNo);
+                        m_Faces.Remove(strCardNo);
                     }
                     else if (bApplied)
                     {
@@ -328,6 +371,23 @@ namespace RalribexTest
                     {
                         Answer(lHandle, null, IntPtr.Zero, NET_SDK_CALLBACK_STATUS_FAILED);
                     }
+                }
+                else if (session.dwCommand == NET_DVR_SET_FACE_PARAM_CFG)
+                {
+                    NET_DVR_FACE_PARAM_CFG struFaceCfg = (NET_DVR_FACE_PARAM_CFG)Marshal.PtrToStructure(pSendBuf, typeof(NET_DVR_FACE_PARAM_CFG));
+                    byte[] byFace = new byte[struFaceCfg.dwFaceLen];
+                    Marshal.Copy(struFaceCfg.pFaceBuffer, byFace, 0, byFace.Length);
+                    string strCardNo = CardNo(struFaceCfg.byCardNo);
+                    bool bHeld = m_Cards.ContainsKey(strCardNo);
+                    NET_DVR_FACE_PARAM_STATUS struStatus = new NET_DVR_FACE_PARAM_STATUS();
+                    struStatus.byCardReaderRecvStatus = new byte[MAX_CARD_READER_NUM_512];
+                    // 1: the reader took the face; 2: the terminal holds no such card.
+                    struStatus.byCardReaderRecvStatus[0] = (byte)(bHeld ? 1 : 2);
+                    if (bHeld)
+                    {
+                        m_Faces[strCardNo] = byFace;
+                    }
+                    Answer(lHandle, struStatus, IntPtr.Zero, bHeld ? NET_SDK_CALLBACK_STATUS_SUCCESS : NET_SDK_CALLBACK_STATUS_FAILED);
                 }
                 else
                 {
@@ -358,6 +418,13 @@ namespace RalribexTest
         {
             int iLen = Array.IndexOf(byCardNo, (byte)0);
             return Encoding.UTF8.GetString(byCardNo, 0, iLen < 0 ? byCardNo.Length : iLen);
+        }
+
+        private static IntPtr ToBuffer(byte[] byData)
+        {
+            IntPtr ptrData = Marshal.AllocHGlobal(byData.Length);
+            Marshal.Copy(byData, 0, ptrData, byData.Length);
+            return ptrData;
         }
 
         /// <summary>
