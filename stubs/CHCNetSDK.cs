@@ -7,9 +7,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace RalribexTest
 {
@@ -398,11 +400,21 @@ namespace RalribexTest
         }
 
         /// <summary>
-        /// Win32's PostMessage; the stand-in terminal has no window to post to.
+        /// Win32's PostMessage, done on Windows Forms: when hWnd is the handle of a control in this
+        /// process, that control's WndProc gets the message on the control's own thread and the
+        /// result is non-zero; any other handle gets nothing and the result is 0.
         /// </summary>
         public static int PostMessage(IntPtr hWnd, int Msg, int wParam, int lParam)
         {
-            return 0;
+            Control control = Control.FromHandle(hWnd);
+            if (control == null)
+            {
+                return 0;
+            }
+            object[] args = { Message.Create(hWnd, Msg, (IntPtr)wParam, (IntPtr)lParam) };
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            control.BeginInvoke(new MethodInvoker(() => wndProc.Invoke(control, args)));
+            return 1;
         }
 
         private static Int32 Fail(uint dwError)
