@@ -262,8 +262,10 @@ namespace LockDeviceForCSharp
                 Marshal.FreeHGlobal(ptrCardInput);
                 Marshal.FreeHGlobal(ptrCardCond);
                 // ProcessGetGatewayCardCallback sets this at the end of every callback, whatever
-                // its type, so the loop below ends at the first callback.
+                // its type, so the loop below ends at the first callback. IsCardOK is cleared here,
+                // once per read, so a later callback of the same read does not clear it.
                 IsReadCard = false;
+                IsCardOK = false;
                 int i = 0;
                 // 3000 passes of Sleep(1) wait at least about 3 seconds. Sleep(1) often lasts
                 // longer than 1 ms on Windows, so the real timeout can be several times that.
@@ -281,14 +283,13 @@ namespace LockDeviceForCSharp
         }
 
         /// <summary>
-        /// IsCardOK is cleared at the start of every callback, so it holds only the latest
-        /// callback's outcome; a failed or unknown status leaves it false. This also clears IsRead,
-        /// the flag GetFacePic and PutfacePic use.
+        /// IsCardOK is set by card data or a finish status and cleared only by
+        /// GetCardInfoFromDevice, so a finish status after the data leaves it true. This callback
+        /// also clears IsRead, the flag GetFacePic and PutfacePic use.
         /// </summary>
         private void ProcessGetGatewayCardCallback(UInt32 dwType, IntPtr lpBuffer, UInt32 dwBufLen, IntPtr pUserData)
         {
             this.IsRead = false;
-            this.IsCardOK = false;
 
             if (dwType == CHCNetSDK.NET_SDK_CALLBACK_TYPE_DATA) //获取具体数据
             {
@@ -773,6 +774,10 @@ namespace LockDeviceForCSharp
                     item.Text = "FAIL";
                     string str = string.Format("NET_DVR_SET_CARD_CFG_V50 FAIL, ERROR CODE {0}", CHCNetSDK.NET_DVR_GetLastError());
                     item.SubItems.Add(str);
+                    Console.WriteLine(str);
+                    Marshal.FreeHGlobal(ptrCond);
+
+                    return false;
                 }
                 else
                 {
@@ -785,9 +790,7 @@ namespace LockDeviceForCSharp
                 Marshal.FreeHGlobal(ptrCond);
                 // The record sent marks the card invalid on the device.
                 struCardCfg2.byCardValid = 0;
-                SendCardData(struCardCfg2);
-                
-                return true;
+                return SendCardData(struCardCfg2);
             }
         }
 
@@ -945,10 +948,11 @@ namespace LockDeviceForCSharp
             {
                 Console.WriteLine("NET_DVR_GET_FACE_PARAM_CFG success");
                 Marshal.FreeHGlobal(ptrInBuf);
-                // IsRead and IsFaceOK are shared with PutfacePic and are also cleared by
+                // IsRead and IsFaceOK are shared with PutfacePic, and IsRead is also cleared by
                 // ProcessGetGatewayCardCallback, so overlapping face and card calls overwrite each
-                // other's results.
+                // other's results. IsFaceOK is cleared here, once per read.
                 IsRead = false;
+                IsFaceOK = false;
                 int i = 0;
                 while (!IsRead && (i < 3000))
                 {
@@ -963,13 +967,11 @@ namespace LockDeviceForCSharp
         }
 
         /// <summary>
-        /// Every callback clears IsFaceOK first and sets IsRead last. GetFacePic's wait therefore
-        /// ends at the first callback, even a PROCESSING status, with that callback's outcome.
+        /// Every callback sets IsRead last, and IsFaceOK only on a face or a success status.
+        /// GetFacePic's wait therefore ends at the first callback, even a PROCESSING status.
         /// </summary>
         private void ProcessGetFaceParamCallback(UInt32 dwType, IntPtr lpBuffer, UInt32 dwBufLen, IntPtr pUserData)
         {
-            IsFaceOK = false;
-
             if (dwType == CHCNetSDK.NET_SDK_CALLBACK_TYPE_STATUS) //获取状态
             {
                 UInt32 dwState = (UInt32)Marshal.ReadInt32(lpBuffer);
