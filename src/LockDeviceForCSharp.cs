@@ -215,11 +215,10 @@ namespace LockDeviceForCSharp
             CHCNetSDK.NET_DVR_CARD_CFG_SEND_DATA struCondCard = new CHCNetSDK.NET_DVR_CARD_CFG_SEND_DATA();
             struCondCard.dwSize = (uint)Marshal.SizeOf(struCondCard);
 
-            String m_strCardID = cardID;
             // Encoding.Default is the system ANSI code page. A card number longer than
             // ACS_CARD_NO_LEN bytes makes CopyTo throw ArgumentException, and a null cardID makes
             // GetBytes throw.
-            byte[] sCardNo = System.Text.Encoding.Default.GetBytes(m_strCardID);
+            byte[] sCardNo = System.Text.Encoding.Default.GetBytes(cardID);
             struCondCard.byCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
             sCardNo.CopyTo(struCondCard.byCardNo, 0);
 
@@ -247,7 +246,7 @@ namespace LockDeviceForCSharp
                 int dwSizeCard = Marshal.SizeOf(struCondCard);
 
                 struCondCard.dwSize = (uint)dwSizeCard;
-                IntPtr ptrCardInput = Marshal.AllocHGlobal((Int32)dwSizeCard);
+                IntPtr ptrCardInput = Marshal.AllocHGlobal(dwSizeCard);
                 Marshal.StructureToPtr(struCondCard, ptrCardInput, false);
                 // The card number to look up travels in this ENUM_ACS_SEND_DATA send, not in the
                 // start condition.
@@ -293,8 +292,7 @@ namespace LockDeviceForCSharp
 
             if (dwType == CHCNetSDK.NET_SDK_CALLBACK_TYPE_DATA) //获取具体数据
             {
-                CHCNetSDK.NET_DVR_CARD_CFG_V50 struCardInfo = new CHCNetSDK.NET_DVR_CARD_CFG_V50();
-                struCardInfo = (CHCNetSDK.NET_DVR_CARD_CFG_V50)Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_CARD_CFG_V50));
+                CHCNetSDK.NET_DVR_CARD_CFG_V50 struCardInfo = (CHCNetSDK.NET_DVR_CARD_CFG_V50)Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_CARD_CFG_V50));
                 // Keeps the last card read in m_struCardInfo.
                 m_struCardInfo = struCardInfo;
 
@@ -485,7 +483,6 @@ namespace LockDeviceForCSharp
                 Console.WriteLine("NET_DVR_SET_CARD_CFG_V50 operate success");
                 Marshal.FreeHGlobal(ptrCond);
 
-                String m_strCardNo = cardID;
 
 
                 byte[] byDoorRight = new byte[1];
@@ -499,7 +496,7 @@ namespace LockDeviceForCSharp
                 byte[] byteDoorRight;
                 ushort[] wCardRightPlanValue;
 
-                byte[] sCardNo = System.Text.Encoding.Default.GetBytes(m_strCardNo);
+                byte[] sCardNo = System.Text.Encoding.Default.GetBytes(cardID);
                 // A null cardPwd or UserName makes GetBytes throw ArgumentNullException. A card
                 // number over 32 bytes, a password over 8 or a name over 32 makes CopyTo throw
                 // ArgumentException.
@@ -596,9 +593,8 @@ namespace LockDeviceForCSharp
             if (!CHCNetSDK.NET_DVR_SendRemoteConfig(m_lSetCardCfgHandle, (uint)CHCNetSDK.ENUM_ACS_SEND_DATA, ptrCardCfg, dwSize))
             {
                 Marshal.FreeHGlobal(ptrCardCfg);
-                string str = null;
                 // Trailing NUL padding is trimmed from the card number for the log line.
-                str = string.Format("Send Failed,CardNO:{0}", System.Text.Encoding.UTF8.GetString(struCardCfg.byCardNo).TrimEnd('\0'));
+                string str = string.Format("Send Failed,CardNO:{0}", System.Text.Encoding.UTF8.GetString(struCardCfg.byCardNo).TrimEnd('\0'));
                 Console.WriteLine(str);
                 return false;
             }
@@ -626,8 +622,7 @@ namespace LockDeviceForCSharp
             if (!CHCNetSDK.NET_DVR_SendRemoteConfig(m_lSetCardCfgHandle, (uint)CHCNetSDK.ENUM_ACS_SEND_DATA, ptrCardCfg, dwSize))
             {
                 Marshal.FreeHGlobal(ptrCardCfg);
-                string str = null;
-                str = string.Format("Send Failed,CardNO:{0}", System.Text.Encoding.UTF8.GetString(struCardCfg.byCardNo).TrimEnd('\0'));
+                string str = string.Format("Send Failed,CardNO:{0}", System.Text.Encoding.UTF8.GetString(struCardCfg.byCardNo).TrimEnd('\0'));
                 Console.WriteLine(str);
                 return false;
             }
@@ -682,7 +677,6 @@ namespace LockDeviceForCSharp
             {
                 Console.WriteLine("NET_DVR_SET_CARD_CFG_V50 operate success");
                 Marshal.FreeHGlobal(ptrCond);
-                String m_strCardNo = cardID;
                 byte[] byDoorRight = new byte[1];
                 ushort[] wCardRightPlan = new ushort[1];
 
@@ -692,7 +686,7 @@ namespace LockDeviceForCSharp
                 byte[] byteDoorRight;
                 ushort[] wCardRightPlanValue;
 
-                byte[] sCardNo = System.Text.Encoding.Default.GetBytes(m_strCardNo);
+                byte[] sCardNo = System.Text.Encoding.Default.GetBytes(cardID);
                 byteName = new byte[32];
                 byteCardNo = new byte[32];
                 byteCardPassword = new byte[8];
@@ -1006,8 +1000,7 @@ namespace LockDeviceForCSharp
 
             else if (dwType == CHCNetSDK.NET_SDK_CALLBACK_TYPE_DATA) //获取数据
             {
-                object objFaceCfg = Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_FACE_PARAM_CFG));
-                CHCNetSDK.NET_DVR_FACE_PARAM_CFG struFaceCfg = (CHCNetSDK.NET_DVR_FACE_PARAM_CFG)objFaceCfg;
+                CHCNetSDK.NET_DVR_FACE_PARAM_CFG struFaceCfg = (CHCNetSDK.NET_DVR_FACE_PARAM_CFG)Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_FACE_PARAM_CFG));
                 // A reader flag other than 1 is only logged. Success depends on dwFaceLen alone.
                 if (struFaceCfg.byEnableCardReader[0] != 1)
                 {
@@ -1106,8 +1099,7 @@ namespace LockDeviceForCSharp
 
             else if (dwType == CHCNetSDK.NET_SDK_CALLBACK_TYPE_DATA) //获取数据
             {
-                object objFaceCfg = Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_CAPTURE_FACE_CFG));
-                CHCNetSDK.NET_DVR_CAPTURE_FACE_CFG struFaceCfg = (CHCNetSDK.NET_DVR_CAPTURE_FACE_CFG)objFaceCfg;
+                CHCNetSDK.NET_DVR_CAPTURE_FACE_CFG struFaceCfg = (CHCNetSDK.NET_DVR_CAPTURE_FACE_CFG)Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_CAPTURE_FACE_CFG));
 
 
                 if (struFaceCfg.dwFacePicSize != 0)//dwFacePicSize是前端返回的人脸大小，不为0代表有人脸图片返回
@@ -1288,12 +1280,11 @@ namespace LockDeviceForCSharp
 
             else if (dwType == CHCNetSDK.NET_SDK_CALLBACK_TYPE_DATA) //获取数据
             {
-                object objFaceCfg = Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_FACE_PARAM_STATUS));
-                CHCNetSDK.NET_DVR_FACE_PARAM_STATUS struFaceCfg = (CHCNetSDK.NET_DVR_FACE_PARAM_STATUS)objFaceCfg;
+                CHCNetSDK.NET_DVR_FACE_PARAM_STATUS struFaceCfg = (CHCNetSDK.NET_DVR_FACE_PARAM_STATUS)Marshal.PtrToStructure(lpBuffer, typeof(CHCNetSDK.NET_DVR_FACE_PARAM_STATUS));
                 if (struFaceCfg.byCardReaderRecvStatus[0] != 1)
                 {
                     Console.WriteLine("SetFaceParam Return Failed：byCardReaderRecvStatus " + struFaceCfg.byCardReaderRecvStatus[0]);
-                    IsFilad = true; ;
+                    IsFilad = true;
                 }
             }
             this.IsRead = true;   
@@ -1326,9 +1317,7 @@ namespace LockDeviceForCSharp
 
                 if (dwState == CHCNetSDK.NET_SDK_CALLBACK_STATUS_PROCESSING)
                 {
-                    string str = null;
-                    str = string.Format("Send SUCC");
-                    Console.WriteLine(str);
+                    Console.WriteLine("Send SUCC");
                 }
                 else if (dwState == CHCNetSDK.NET_SDK_CALLBACK_STATUS_FAILED)
                 {
