@@ -390,7 +390,7 @@ namespace LockDeviceForCSharp
                 // These are fixed lengths: 32 bytes for the card number and 8 for the password.
                 // Shorter input is padded with zeros; longer input makes CopyTo throw
                 // ArgumentException.
-                byteCardNo = new byte[32];
+                byteCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
                 byteCardPassword = new byte[8];
                 byteDoorRight = new byte[256];
                 wCardRightPlanValue = new ushort[1024];
@@ -504,7 +504,7 @@ namespace LockDeviceForCSharp
                 byte[] sName = System.Text.Encoding.Default.GetBytes(UserName);
 
                 byteName = new byte[32];
-                byteCardNo = new byte[32];
+                byteCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
                 byteCardPassword = new byte[8];
                 byteDoorRight = new byte[256];
                 wCardRightPlanValue = new ushort[1024];
@@ -688,7 +688,7 @@ namespace LockDeviceForCSharp
 
                 byte[] sCardNo = System.Text.Encoding.Default.GetBytes(cardID);
                 byteName = new byte[32];
-                byteCardNo = new byte[32];
+                byteCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
                 byteCardPassword = new byte[8];
                 byteDoorRight = new byte[256];
                 wCardRightPlanValue = new ushort[1024];
@@ -850,7 +850,7 @@ namespace LockDeviceForCSharp
             CHCNetSDK.NET_DVR_CARD_CFG_COND struCond = new CHCNetSDK.NET_DVR_CARD_CFG_COND();
 
             byte[] sCarddNo = System.Text.Encoding.Default.GetBytes(cardID);
-            byte[] byteCardNo = new byte[32];
+            byte[] byteCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
 
             sCarddNo.CopyTo(byteCardNo, 0);
             // The card number goes into byRes1 of the condition, zero-padded to 32 bytes. More
