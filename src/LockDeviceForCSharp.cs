@@ -365,10 +365,10 @@ namespace LockDeviceForCSharp
                 Console.WriteLine("NET_DVR_SET_CARD_CFG_V50 operate success");
                 Marshal.FreeHGlobal(ptrCond);
 
-                String m_strCardNo = "20000";
-                String m_cPassword = "123456";
+                String strCardNo = "20000";
+                String strCardPassword = "123456";
 
-                uint m_nEmployeeNo = 20000;
+                uint dwEmployeeNo = 20000;
 
 
                 byte[] byDoorRight = new byte[1];
@@ -384,8 +384,8 @@ namespace LockDeviceForCSharp
                 byte[] byteDoorRight;
                 ushort[] wCardRightPlanValue;
 
-                byte[] sCardNo = System.Text.Encoding.Default.GetBytes(m_strCardNo);
-                byte[] sCardPassword = System.Text.Encoding.Default.GetBytes(m_cPassword);
+                byte[] sCardNo = System.Text.Encoding.Default.GetBytes(strCardNo);
+                byte[] sCardPassword = System.Text.Encoding.Default.GetBytes(strCardPassword);
 
                 // These are fixed lengths: 32 bytes for the card number and 8 for the password.
                 // Shorter input is padded with zeros; longer input makes CopyTo throw
@@ -433,7 +433,7 @@ namespace LockDeviceForCSharp
                 struCardCfg.struValid = struValid; /*** byEnable等于1开启有效期***/
                 struCardCfg.byCardPassword = byteCardPassword;
                 struCardCfg.wCardRightPlan = wCardRightPlanValue;
-                struCardCfg.dwEmployeeNo = m_nEmployeeNo;  /********** 0 -- 无效，为了保证卡权限上传成功，可以随意的设置一个卡id；非0开始就好*****/
+                struCardCfg.dwEmployeeNo = dwEmployeeNo;  /********** 0 -- 无效，为了保证卡权限上传成功，可以随意的设置一个卡id；非0开始就好*****/
                 struCardCfg.byRes2 = new byte[3];
                 struCardCfg.byLockCode = new byte[8];       /*********本字段为设备强制为用户开锁的功能*******/
                 struCardCfg.byRoomCode = new byte[8];       /*******用于控制目标按键*******/
@@ -849,10 +849,10 @@ namespace LockDeviceForCSharp
 
             CHCNetSDK.NET_DVR_CARD_CFG_COND struCond = new CHCNetSDK.NET_DVR_CARD_CFG_COND();
 
-            byte[] sCarddNo = System.Text.Encoding.Default.GetBytes(cardID);
+            byte[] sCardNo = System.Text.Encoding.Default.GetBytes(cardID);
             byte[] byteCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
 
-            sCarddNo.CopyTo(byteCardNo, 0);
+            sCardNo.CopyTo(byteCardNo, 0);
             // The card number goes into byRes1 of the condition, zero-padded to 32 bytes. More
             // than 32 bytes makes CopyTo throw ArgumentException.
             struCond.byRes1 = byteCardNo;
@@ -917,15 +917,15 @@ namespace LockDeviceForCSharp
             // The card number is UTF-8 here, while the card methods use Encoding.Default; both
             // give the same bytes for ASCII digits. A number longer than ACS_CARD_NO_LEN bytes
             // returns false instead of throwing.
-            byte[] sCarddNo = System.Text.Encoding.UTF8.GetBytes(cardNo);
-            for (int i = 0; i < sCarddNo.Length; i++)
+            byte[] sCardNo = System.Text.Encoding.UTF8.GetBytes(cardNo);
+            for (int i = 0; i < sCardNo.Length; i++)
             {
                 if (i >= struCond.byCardNo.Length)
                 {
                     Console.WriteLine("card number length too long!");
                     return false;
                 }
-                struCond.byCardNo[i] = sCarddNo[i];
+                struCond.byCardNo[i] = sCardNo[i];
             }
             int dwSize = Marshal.SizeOf(struCond);
             IntPtr ptrInBuf = Marshal.AllocHGlobal(dwSize);
@@ -1146,16 +1146,16 @@ namespace LockDeviceForCSharp
             struCond.byEnableCardReader = new byte[CHCNetSDK.MAX_CARD_READER_NUM_512];
             struCond.byEnableCardReader[0] = 1;//人脸凭证
             struCond.byCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
-            byte[] sCarddNo = System.Text.Encoding.UTF8.GetBytes(cardNo);
+            byte[] sCardNo = System.Text.Encoding.UTF8.GetBytes(cardNo);
 
-            for (int i = 0; i < sCarddNo.Length; i++)
+            for (int i = 0; i < sCardNo.Length; i++)
             {
                 if (i >= struCond.byCardNo.Length)
                 {
                     Console.WriteLine("card number length too long!");
                     return "card number length too long!";
                 }
-                struCond.byCardNo[i] = sCarddNo[i];
+                struCond.byCardNo[i] = sCardNo[i];
             }
 
             int dwSize = Marshal.SizeOf(struCond);
@@ -1184,15 +1184,15 @@ namespace LockDeviceForCSharp
             struCfg.byCardNo = new byte[CHCNetSDK.ACS_CARD_NO_LEN];
             // The card number goes into both the condition and the config record, with the same
             // length check; one byte over ACS_CARD_NO_LEN is rejected.
-            byte[] sCarddNo1 = System.Text.Encoding.UTF8.GetBytes(cardNo);
-            for (int i = 0; i < sCarddNo1.Length; i++)
+            byte[] sCardNo1 = System.Text.Encoding.UTF8.GetBytes(cardNo);
+            for (int i = 0; i < sCardNo1.Length; i++)
             {
                 if (i >= struCfg.byCardNo.Length)
                 {
                     Console.WriteLine("card number length too long!");
                     return "card number length too long!";
                 }
-                struCfg.byCardNo[i] = sCarddNo1[i];
+                struCfg.byCardNo[i] = sCardNo1[i];
             }
 
             // File.Exists is also false for a null or invalid path, or one the process has no
@@ -1203,27 +1203,27 @@ namespace LockDeviceForCSharp
                 return "The face picture does not exist!";
             }
 
-            byte[] m_FaceDataBuf = File.ReadAllBytes(picPath);
+            byte[] byFaceData = File.ReadAllBytes(picPath);
 
-            if (m_FaceDataBuf.Length == 0)
+            if (byFaceData.Length == 0)
             {
                 Console.WriteLine("The face picture is 0k,please input another picture!");
                 return "The face picture is 0k,please input another picture!";
             }
 
             // The limit is 200 * 1024 = 204800 bytes, and a file of exactly that size is accepted.
-            if (m_FaceDataBuf.Length > 200 * 1024)
+            if (byFaceData.Length > 200 * 1024)
             {
                 Console.WriteLine("The face picture is larger than 200k,please input another picture!");
                 return "The face picture is larger than 200k,please input another picture!";
             }
 
-            struCfg.dwFaceLen = (uint)m_FaceDataBuf.Length;
+            struCfg.dwFaceLen = (uint)byFaceData.Length;
             int dwFaceLen = (int)struCfg.dwFaceLen;
             // The picture is copied into unmanaged memory referenced by pFaceBuffer. It is freed
             // right after the send returns, whatever the outcome.
             struCfg.pFaceBuffer = Marshal.AllocHGlobal(dwFaceLen);
-            Marshal.Copy(m_FaceDataBuf, 0, struCfg.pFaceBuffer, dwFaceLen);
+            Marshal.Copy(byFaceData, 0, struCfg.pFaceBuffer, dwFaceLen);
             uint dwInBufLen = (uint)Marshal.SizeOf(struCfg);
 
             IntPtr ptrInBuf = Marshal.AllocHGlobal((Int32)dwInBufLen);
