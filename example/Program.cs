@@ -31,7 +31,7 @@ namespace Example
 
             CHCNetSDK.CameraPicture = args[6];
             File.Delete("e:\\test_picture.jpg");
-            device.GaptureFacePic();
+            device.CaptureFacePic();
             for (int i = 0; i < 300 && !File.Exists("e:\\test_picture.jpg"); i++)
             {
                 Thread.Sleep(10);

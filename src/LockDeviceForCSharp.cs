@@ -1026,7 +1026,7 @@ namespace LockDeviceForCSharp
         /// ProcessGetFacePicCallback. The condition buffer is freed after the start call on both
         /// paths.
         /// </summary>
-        public void GaptureFacePic()
+        public void CaptureFacePic()
         {
             if (-1 != m_lGetFacePicHandle)
             {

@@ -68,14 +68,14 @@ namespace LockDeviceForCSharp.Tests
         }
 
         [Fact]
-        public void GaptureFacePicWritesCameraPicture()
+        public void CaptureFacePicWritesCameraPicture()
         {
             Device device = CardTests.LoggedIn();
             byte[] byPicture = { 1, 2, 3, 4, 5 };
             CHCNetSDK.CameraPicture = Path.GetTempFileName();
             File.WriteAllBytes(CHCNetSDK.CameraPicture, byPicture);
             File.Delete("e:\\test_picture.jpg");
-            device.GaptureFacePic();
+            device.CaptureFacePic();
             WaitFor(() => File.Exists("e:\\test_picture.jpg") && File.ReadAllBytes("e:\\test_picture.jpg").Length == byPicture.Length);
             Assert.Equal(byPicture, File.ReadAllBytes("e:\\test_picture.jpg"));
         }

@@ -44,7 +44,7 @@ namespace LockDeviceForCSharp.Tests
                 device.GetFacePic("10201");
                 Pump(form, 1002);
                 CHCNetSDK.CameraPicture = FaceTests.Picture(100);
-                device.GaptureFacePic();
+                device.CaptureFacePic();
                 Pump(form, 1003);
                 Assert.Equal(new[] { 1001, 1002, 1003 }, form.Messages);
             }
